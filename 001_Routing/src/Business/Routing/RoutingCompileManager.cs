@@ -42,7 +42,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Routing
 
 		protected override void ReadData()
 		{
-			if (this.CurrentFileType != FileType.Reference)
+			if (this.CurrentFileType != FileTypeFlag.Routing)
 			{
 				throw new Exception();
 			}

@@ -136,75 +136,9 @@ namespace Jalnovik.EPD.CompileService
 
                     switch ((FileTypeFlag)fileType)
                     {
-                        case FileTypeFlag.PMS:
-                            editor = new Jalnovik.EDS.ExcelAddIn.Business.PMS.PMSDbDataSaver();
-                            compileManager = new Jalnovik.EDS.ExcelAddIn.Business.PMS.PMSCompileManager(editor);
-                            break;
-                        case FileTypeFlag.ODS:
-                        case FileTypeFlag.ODS_PART:
-                            editor = new Jalnovik.EDS.ExcelAddIn.Business.ODS.ODSDbDataSaver();
-                            compileManager = new Jalnovik.EDS.ExcelAddIn.Business.ODS.ODSCompileManager(editor);
-                            break;
-                        case FileTypeFlag.SCS:
-                            editor = new Jalnovik.EDS.ExcelAddIn.Business.SCS.SCSDbDataSaver();
-                            compileManager = new Jalnovik.EDS.ExcelAddIn.Business.SCS.SCSCompileManager(editor);
-                            break;
                         case FileTypeFlag.Routing:
                             editor = new Jalnovik.EDS.ExcelAddIn.Business.Routing.RoutingDbDataSaver();
                             compileManager = new Jalnovik.EDS.ExcelAddIn.Business.Routing.RoutingCompileManager(editor);
-                            break;
-                        case FileTypeFlag.EBOM:
-                        case FileTypeFlag.CEBOM:
-                        case FileTypeFlag.EBOM_PCE:
-                        case FileTypeFlag.EBOM_PP:
-                        case FileTypeFlag.CEBOM_BOND:
-                        case FileTypeFlag.CMBOM_PART:
-                            editor = new Jalnovik.EDS.ExcelAddIn.Business.EBOM.EBOMDbDataSaver();
-                            compileManager = new Jalnovik.EDS.ExcelAddIn.Business.EBOM.EBomCompileManager(editor);
-                            break;
-                        case FileTypeFlag.PBOM:
-                            editor = new Jalnovik.EDS.ExcelAddIn.Business.PBOM.PBomDbDataSaver();
-                            compileManager = new Jalnovik.EDS.ExcelAddIn.Business.PBOM.PBomCompileManager(editor);
-                            break;
-                        case FileTypeFlag.MBOM:
-                            editor = new Jalnovik.EDS.ExcelAddIn.Business.MBOM.MBomDbDataSaver();
-                            compileManager = new Jalnovik.EDS.ExcelAddIn.Business.MBOM.MBomCompileManager(editor);
-                            break;
-                        case FileTypeFlag.PBODS:
-                            editor = new Jalnovik.EDS.ExcelAddIn.Business.PBODS.PBODSDbDataSaver();
-                            compileManager = new Jalnovik.EDS.ExcelAddIn.Business.PBODS.PBODSCompileManager(editor);
-                            break;
-                        case FileTypeFlag.CONTRAST_ODS:
-                            editor = new Jalnovik.EDS.ExcelAddIn.Business.CalculationODS.CalculationODSDataSaver();
-                            compileManager = new Jalnovik.EDS.ExcelAddIn.Business.CalculationODS.CalculationODSCompileManager(editor);
-                            break;
-                        case FileTypeFlag.CONTRAST_PARA:
-                            editor = new Jalnovik.EDS.ExcelAddIn.Business.CPARA.CPARADataSaver();
-                            compileManager = new Jalnovik.EDS.ExcelAddIn.Business.CPARA.CalculationODSCompileManager(editor);
-                            break;
-                        case FileTypeFlag.Part:
-                            editor = new Jalnovik.EDS.ExcelAddIn.Business.Part.PartDbDataSaver();
-                            compileManager = new Jalnovik.EDS.ExcelAddIn.Business.Part.PartCompileManager(editor);
-                            break;
-                        case FileTypeFlag.FM:
-                            editor = new Jalnovik.EDS.ExcelAddIn.Business.FM.FMDbDataSaver();
-                            compileManager = new Jalnovik.EDS.ExcelAddIn.Business.FM.FMCompileManager(editor);
-                            break;
-                        case FileTypeFlag.CPRICE:
-                            editor = new Jalnovik.EDS.ExcelAddIn.Business.CPrice.CPriceDbDataSaver();
-                            compileManager = new Jalnovik.EDS.ExcelAddIn.Business.CPrice.CPriceCompileManager(editor);
-                            break;
-                        case FileTypeFlag.CBOM_CHECK_ODS:
-                            editor = new Jalnovik.EDS.ExcelAddIn.Business.ODS.ODSDbDataSaver();
-                            compileManager = new Jalnovik.EDS.ExcelAddIn.Business.ODS.ODSCompileManager(editor);
-                            break;
-                        case FileTypeFlag.CBOM_CHECK_EBOM:
-                            editor = new Jalnovik.EDS.ExcelAddIn.Business.EBOM.EBOMDbDataSaver();
-                            compileManager = new Jalnovik.EDS.ExcelAddIn.Business.EBOM.EBomCompileManager(editor);
-                            break;
-                        case FileTypeFlag.VTSS:
-                            editor = new Jalnovik.EDS.ExcelAddIn.Business.VTSS.VTSSDbDataSaver();
-                            compileManager = new Jalnovik.EDS.ExcelAddIn.Business.VTSS.VTSSCompileManager(editor);
                             break;
                         default:
                             return null;
