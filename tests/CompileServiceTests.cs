@@ -7,6 +7,7 @@ using System.Text;
 using System.Web.Script.Serialization;
 using Jalnovik.EDS.ExcelAddIn.Business.RunItemBase;
 using Jalnovik.EDS.ExcelAddIn.Business.Routing;
+using Jalnovik.EDS.ExcelAddIn.Commons;
 using Jalnovik.EDS.ExcelAddIn.Core.RestClientPoxy;
 using Jalnovik.EDS.ExcelAddIn.Core.Utils;
 using Jalnovik.EGI.PlatformService.Contract.Dto;
@@ -119,6 +120,9 @@ namespace Tests
             Assert.Equal(new[] { "Success" }, this.Compile(this.Business(), true));
             var type = Assembly.Load(this.Table<List<EpdDllInfoDto>>("dlls").Single().DllFile).GetTypes().Single(o => o.IsSubclassOf(typeof(RoutingRunItem)));
             Assert.True(((RoutingRunItem)Activator.CreateInstance(type)).IsBlock);
+
+            var otherType = new RoutingCompileManager(new RoutingDbDataSaver()) { CurrentFileType = (FileTypeFlag)0 };
+            Assert.Throws<Exception>(() => otherType.DealCurrentFileType());
         }
 
         [Fact]
