@@ -32,10 +32,9 @@ namespace Jalnovik.EDS.ExcelAddIn.Core.Utils
 
         public List<KeyValuePair<TokenType, string>> Parser(string expression)
         {
+            var types = Enum.GetValues(typeof(TokenType)).Cast<TokenType>().ToList();
             return TokenRegex.Matches(expression).Cast<Match>()
-                .Select(m => Enum.GetValues(typeof(TokenType)).Cast<TokenType>().Where(t => m.Groups[t.ToString()].Success)
-                    .Select(t => new KeyValuePair<TokenType, string>(t, m.Value)).First())
-                .ToList();
+                .Select(m => new KeyValuePair<TokenType, string>(types.First(t => m.Groups[t.ToString()].Success), m.Value)).ToList();
         }
     }
 
