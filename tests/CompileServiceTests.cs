@@ -3,8 +3,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization;
 using System.Text;
 using System.Web.Script.Serialization;
+using Jalnovik.EDS.ExcelAddIn.Business.Base;
 using Jalnovik.EDS.ExcelAddIn.Business.RunItemBase;
 using Jalnovik.EDS.ExcelAddIn.Business.Routing;
 using Jalnovik.EDS.ExcelAddIn.Commons;
@@ -40,9 +42,10 @@ namespace Tests
             return (Dictionary<string, object>)this.serializer.Deserialize<Dictionary<string, object>>(File.ReadAllText("example/routing.json"))["Business"];
         }
 
-        private List<string> Compile(Dictionary<string, object> business, bool? logicBlock = null)
+        private List<string> Compile(Dictionary<string, object> business, bool? logicBlock = null, int fileType = 1)
         {
             var request = this.serializer.Deserialize<ExcelFileInfo>(File.ReadAllText("example/routing.json"));
+            request.FileType = fileType;
             request.BusinessData = Encoding.UTF8.GetBytes(this.serializer.Serialize(business));
             request.LogicBlock = logicBlock;
             return new CompileService().CompileBussinessData(request);
@@ -120,6 +123,7 @@ namespace Tests
             Assert.Equal(new[] { "Success" }, this.Compile(this.Business(), true));
             var type = Assembly.Load(this.Table<List<EpdDllInfoDto>>("dlls").Single().DllFile).GetTypes().Single(o => o.IsSubclassOf(typeof(RoutingRunItem)));
             Assert.True(((RoutingRunItem)Activator.CreateInstance(type)).IsBlock);
+            Assert.Equal(new[] { "没找到文件类型 2 的区域配置" }, this.Compile(this.Business(), null, 2));
 
             var otherType = new RoutingCompileManager(new RoutingDbDataSaver()) { CurrentFileType = (FileTypeFlag)0 };
             Assert.Throws<Exception>(() => otherType.DealCurrentFileType());
@@ -144,6 +148,8 @@ namespace Tests
 
             Assert.Equal(this.serializer.Serialize(routing), this.serializer.Serialize(back));
             Assert.Equal("RT100", back.Title.DocumentNo);
+            ReaderHelper.Serialize(file, new StringBuilder("RT100"));
+            Assert.Throws<SerializationException>(() => routing.Deserialize(file));
             Assert.Equal(3, back.InternalParameters.Count);
             Assert.Equal("Speed", back.XyTableEntities[0].YParameter);
             Assert.Equal("Weight", back.FormulaList[1].PropertyName);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using Jalnovik.EDS.ExcelAddIn.DataEntityBase;
 using Jalnovik.EGI.PlatformService.Contract.Dto;
@@ -62,10 +63,37 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
 	}
 
 	/// <summary>
-	/// 把[Serializable]的对象存到文件及从文件读回
+	/// 把[Serializable]的对象存到文件及从文件读回; 读回时只建本程序集的实体、基本类型、Point及泛型集合
 	/// </summary>
 	public static class ReaderHelper
 	{
+		private sealed class EntityBinder : SerializationBinder
+		{
+			public override Type BindToType(string assemblyName, string typeName)
+			{
+				var type = Type.GetType(typeName + ", " + assemblyName, true);
+				if (!IsEntityType(type))
+				{
+					throw new SerializationException("Type not allowed in a data file: " + type.FullName);
+				}
+				return type;
+			}
+
+			private static bool IsEntityType(Type type)
+			{
+				if (type.IsArray)
+				{
+					return IsEntityType(type.GetElementType());
+				}
+				if (type.IsGenericType)
+				{
+					return type.Namespace == "System.Collections.Generic" && type.GetGenericArguments().All(IsEntityType);
+				}
+				return type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal) || type == typeof(DateTime)
+					|| type == typeof(Point) || type.Assembly == typeof(ReaderHelper).Assembly;
+			}
+		}
+
 		public static void Serialize(string filename, object data)
 		{
 			using (var stream = File.Create(filename))
@@ -78,7 +106,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Base
 		{
 			using (var stream = File.OpenRead(filename))
 			{
-				return (T)new BinaryFormatter().Deserialize(stream);
+				return (T)new BinaryFormatter { Binder = new EntityBinder() }.Deserialize(stream);
 			}
 		}
 	}

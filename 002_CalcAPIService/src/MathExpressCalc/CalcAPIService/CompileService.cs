@@ -116,7 +116,7 @@ namespace Jalnovik.EPD.CompileService
                     if (rangeInfo == null || rangeInfo.Count == 0)
                         rangeInfo = _egiService.GetAllRangeInfo(fileType, "zh_CN");
                     if (rangeInfo == null || rangeInfo.Count == 0)
-                        return null;
+                        return new List<string> { string.Format("没找到文件类型 {0} 的区域配置", fileType) };
                     var rangeConfigInfo = rangeInfo.ToDictionary(o => o.RangeFullInfo.Name, o => o);
 
                     FileData.Instance.OriginalDocumentConfigCollections = rangeInfo.ToDictionary(o => o.RangeFullInfo.Name, o => o);
@@ -141,7 +141,7 @@ namespace Jalnovik.EPD.CompileService
                             compileManager = new Jalnovik.EDS.ExcelAddIn.Business.Routing.RoutingCompileManager(editor);
                             break;
                         default:
-                            return null;
+                            return new List<string> { string.Format("不支持编译文件类型 {0}", fileType) };
                     }
 
                     compileManager.IsBlock = logicBlock.HasValue && logicBlock.Value;

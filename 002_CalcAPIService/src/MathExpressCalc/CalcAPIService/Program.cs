@@ -28,24 +28,39 @@ namespace Jalnovik.EPD.CompileService
             while (true)
             {
                 var context = listener.GetContext();
-                string json = new StreamReader(context.Request.InputStream).ReadToEnd();
                 object answer = null;
-                if (context.Request.Url.AbsolutePath == "/GetMathParam")
+                try
                 {
-                    answer = service.GetMathParam(json);
+                    string json = new StreamReader(context.Request.InputStream).ReadToEnd();
+                    if (context.Request.Url.AbsolutePath == "/GetMathParam")
+                    {
+                        answer = service.GetMathParam(json);
+                    }
+                    else if (context.Request.Url.AbsolutePath == "/CompileBussinessData")
+                    {
+                        answer = service.CompileBussinessData(json);
+                    }
+                    else
+                    {
+                        context.Response.StatusCode = 404;
+                    }
                 }
-                else if (context.Request.Url.AbsolutePath == "/CompileBussinessData")
+                catch (Exception ex)
                 {
-                    answer = service.CompileBussinessData(json);
+                    context.Response.StatusCode = 500;
+                    answer = ex.Message;
                 }
-                else
+                try
                 {
-                    context.Response.StatusCode = 404;
+                    byte[] buffer = Encoding.UTF8.GetBytes(serializer.Serialize(answer));
+                    context.Response.ContentType = "application/json";
+                    context.Response.OutputStream.Write(buffer, 0, buffer.Length);
+                    context.Response.Close();
                 }
-                byte[] buffer = Encoding.UTF8.GetBytes(serializer.Serialize(answer));
-                context.Response.ContentType = "application/json";
-                context.Response.OutputStream.Write(buffer, 0, buffer.Length);
-                context.Response.Close();
+                catch (Exception)
+                {
+                    context.Response.Abort();
+                }
             }
         }
     }
