@@ -49,7 +49,7 @@ namespace Jalnovik.EPD.CompileService
         public IDictionary<string, List<string>> GetMathParam(string json)
         {
             var javaScriptSerializer = new JavaScriptSerializer { MaxJsonLength = int.MaxValue };
-            var dto = javaScriptSerializer.DeserializeCustom(json, typeof(List<EpdMathFormula>)) as IList<EpdMathFormula>;
+            var dto = javaScriptSerializer.Deserialize(json, typeof(List<EpdMathFormula>)) as IList<EpdMathFormula>;
             return GetMathParam(dto);
         }
 

@@ -59,11 +59,6 @@ namespace Jalnovik.EDS.ExcelAddIn.Core.Utils
         {
             return buffer == null ? default(T) : DeserializeJson<T>(Encoding.UTF8.GetString(buffer));
         }
-
-        public static object DeserializeCustom(this JavaScriptSerializer serializer, string json, Type type)
-        {
-            return serializer.Deserialize(json, type);
-        }
     }
 
     public static class ObjectUtil
