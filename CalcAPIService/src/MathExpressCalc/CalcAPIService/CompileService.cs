@@ -25,7 +25,7 @@ namespace Jalnovik.EPD.CompileService
 {
     public class CompileService
     {
-        private XElement IsEquation(string formula)
+        private XElement ParseEquation(string formula)
         {
             if(string.IsNullOrEmpty(formula) || !formula.StartsWith("<"))
                 return null;
@@ -76,7 +76,7 @@ namespace Jalnovik.EPD.CompileService
         /// <returns>输入变量列表</returns>
         private List<string> getMathParam(string mathML)
         {
-            var doc = IsEquation(mathML);
+            var doc = ParseEquation(mathML);
             if (doc != null)
             {
                 MathMLToCSharp.Entities.Math math = Parser.Parse(doc);
@@ -247,9 +247,6 @@ namespace Jalnovik.EPD.CompileService
                     compileManager.CurrentFileType = (FileTypeFlag)fileType;
                     compileManager.CurrentDocumentType = documentType;
                     compileManager.DealCurrentFileType();
-
-                    var code = compileManager.DbData.ProgramCode;
-                    var dllFile = compileManager.DbData.DllFile;
 
                     _egiService.SaveDllInfo(compileManager.DbData);
                 }
