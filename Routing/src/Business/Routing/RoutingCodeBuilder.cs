@@ -97,25 +97,24 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Routing
 			{
 				this.ClassObject.AddFucntion(item.Value);
 
-				var routingTableForCurrentFormula = listEnt.Where(pppppppppp =>
+				var routingTableForCurrentFormula = listEnt.Where(routingTable =>
 				                                                 {
-				                                                 	return selector.IfElseKey.FetchValue(pppppppppp) as string ==
+				                                                 	return selector.IfElseKey.FetchValue(routingTable) as string ==
 				                                                 	       item.Key;
 				                                                 }).ToList();
                 item.Value.Annotation = new VBStatementAnnotation(new GenAnnotationInfoForEntity(config.RangeFullInfo.Name, routingTableForCurrentFormula[0]).GenAnnotation());
-                var aaa = new CompileForBomTable<RoutingTableEntity>(config.RangeFullInfo.Name);
-                aaa.BomVariable = new VBBom();
-                aaa.FunctionName = string.Format("ComputeRoutingNor{0}tor{1}", routingTableForCurrentFormula[0].RowRange.X,
+                var bomTableCompiler = new CompileForBomTable<RoutingTableEntity>(config.RangeFullInfo.Name);
+                bomTableCompiler.BomVariable = new VBBom();
+                bomTableCompiler.FunctionName = string.Format("ComputeRoutingNor{0}tor{1}", routingTableForCurrentFormula[0].RowRange.X,
                                                  routingTableForCurrentFormula[0].RowRange.Y);
-				aaa.VariableList = base.AllVariables;
-                aaa.OwnerClass = this.ClassObject;
-				aaa.OwnerFunction = item.Value;
+				bomTableCompiler.VariableList = base.AllVariables;
+                bomTableCompiler.OwnerClass = this.ClassObject;
+				bomTableCompiler.OwnerFunction = item.Value;
                 var compileResult = new XResultCompileResult<RoutingTableEntity>(config.RangeFullInfo.Name);
-                compileResult.VBBomVariable = aaa.BomVariable;
-				aaa.ResultCompiler = compileResult;
-				TableOfBomBaseComputeResultParser p = new TableOfBomBaseComputeResultParser();
-				aaa.ReturnValueParser = p;
-				aaa.Compile(routingTableForCurrentFormula[0]);
+                compileResult.VBBomVariable = bomTableCompiler.BomVariable;
+				bomTableCompiler.ResultCompiler = compileResult;
+				bomTableCompiler.ReturnValueParser = new TableOfBomBaseComputeResultParser();
+				bomTableCompiler.Compile(routingTableForCurrentFormula[0]);
 			}
 		}
 	}

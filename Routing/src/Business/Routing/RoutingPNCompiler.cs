@@ -27,8 +27,8 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Routing
                 this.CurrentObject = routingTableEntity;
                 if (this.IsNeedToDeal())
                 {
-                    VBStatementConst vbBomLevelConstStself = new VBStatementConst();
-                    vbBomLevelConstStself.ConstStmt = VBCodeGenMisc.Assigment("PN", VBCodeGenMisc.StringLiteral(routingTableEntity.PartNo));
+                    VBStatementConst pnAssignment = new VBStatementConst();
+                    pnAssignment.ConstStmt = VBCodeGenMisc.Assigment("PN", VBCodeGenMisc.StringLiteral(routingTableEntity.PartNo));
                     string operString = compileAttribute.FetchValue(routingTableEntity) as string;
                     if (first)
                     {
@@ -36,7 +36,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Routing
                         vbIf = new VBIf();
                         vbIf.LogicExpression = this.GenLogicText(operString, compileAttribute);
                         stmts.AddStatement(vbIf);
-                        vbIf.AddStatement(vbBomLevelConstStself);
+                        vbIf.AddStatement(pnAssignment);
                         vbIf.Annotation = new VBStatementAnnotation(new GenAnnotationInfoForEntity(base.ExcelRangeName, routingTableEntity).GenAnnotation());
 
                     }
@@ -44,7 +44,7 @@ namespace Jalnovik.EDS.ExcelAddIn.Business.Routing
                     {
                         VBElseIf elseIf = new VBElseIf();
                         elseIf.LogicExpression = this.GenLogicText(operString, compileAttribute);
-                        elseIf.AddStatement(vbBomLevelConstStself);
+                        elseIf.AddStatement(pnAssignment);
                         vbIf.AddElseIf(elseIf);
                         elseIf.Annotation = new VBStatementAnnotation(new GenAnnotationInfoForEntity(base.ExcelRangeName, routingTableEntity).GenAnnotation());
                     }
