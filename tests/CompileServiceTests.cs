@@ -42,7 +42,7 @@ namespace Tests
             return (Dictionary<string, object>)this.serializer.Deserialize<Dictionary<string, object>>(File.ReadAllText("example/routing.json"))["Business"];
         }
 
-        private List<string> Compile(Dictionary<string, object> business, bool? logicBlock = null, int fileType = 1)
+        private List<string> Compile(Dictionary<string, object> business, bool? logicBlock = null, int fileType = (int)FileTypeFlag.Routing)
         {
             var request = this.serializer.Deserialize<ExcelFileInfo>(File.ReadAllText("example/routing.json"));
             request.FileType = fileType;
